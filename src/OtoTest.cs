@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using KKGameLab;
+using ObneRex;
 using UnityEngine;
 
 namespace Berber {
