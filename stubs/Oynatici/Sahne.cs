@@ -52,7 +52,7 @@ namespace Oynatici
 
         static Material Malzeme(string ad) => new Material(Shader.Find("Standard")) { name = ad };
 
-        /// <summary>Tepeden enAci dereceye inen küre kapağı; normaller dışa, uv birim karede.</summary>
+        /// <summary>Tepeden enAci dereceye inen küre kapağı; normaller dışa, uv birim karenin içinde.</summary>
         static Mesh KureKapagi(float r, float enAci, int dilim, int halka)
         {
             var kose = new List<Vector3>();
@@ -67,7 +67,9 @@ namespace Oynatici
                     var y = new Vector3(Mathf.Sin(th) * Mathf.Sin(f), Mathf.Cos(th), Mathf.Sin(th) * Mathf.Cos(f));
                     kose.Add(y * r);
                     normal.Add(y);
-                    uv.Add(new Vector2(j / (float)dilim, 1f - i / (float)halka));
+                    // Azimuthal uvs: the crown in the middle of the square, the rim on its inscribed circle.
+                    float u = 0.5f * i / halka;
+                    uv.Add(new Vector2(0.5f + u * Mathf.Sin(f), 0.5f + u * Mathf.Cos(f)));
                 }
             }
             var ucgen = new List<int>();

@@ -119,9 +119,9 @@ namespace UnityEngine
             {
                 case GameObject g:
                     foreach (Transform c in g.transform) Temizle(c.gameObject);
-                    foreach (var c in g.bilesenler.ToArray()) Temizle(c);
+                    foreach (var c in g.bilesenler.ToArray()) if (!(c is Transform)) Temizle(c);
                     g.transform.SetParent(null, false);
-                    g.yokEdildi = true;
+                    g.yokEdildi = g.transform.yokEdildi = true;
                     Nesneler.Remove(g);
                     break;
                 case Transform t:
@@ -131,7 +131,12 @@ namespace UnityEngine
                     if (b.enabled && b.gameObject.activeInHierarchy) b.Cagir("OnDisable");
                     if (b.uyandi) b.Cagir("OnDestroy");
                     b.yokEdildi = true;
+                    b.gameObject.bilesenler.Remove(b);
                     Davranislar.Remove(b);
+                    break;
+                case Component c:
+                    c.yokEdildi = true;
+                    c.gameObject.bilesenler.Remove(c);
                     break;
                 default:
                     o.yokEdildi = true;

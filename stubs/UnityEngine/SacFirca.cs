@@ -57,6 +57,10 @@ namespace UnityEngine
                 }
                 float alan = (px[1] - px[0]) * (py[2] - py[0]) - (px[2] - px[0]) * (py[1] - py[0]);
                 if (Math.Abs(alan) < 1e-9f) continue;
+                // The world point, less the centre, is linear in the texel position: P = Q0 + Qx·x + Qy·y.
+                float a1x = (py[2] - py[0]) / alan, a1y = -(px[2] - px[0]) / alan, a1c = -a1x * px[0] - a1y * py[0];
+                float a2x = -(py[1] - py[0]) / alan, a2y = (px[1] - px[0]) / alan, a2c = -a2x * px[0] - a2y * py[0];
+                Vector3 qx = w1 * a1x + w2 * a2x, qy = w1 * a1y + w2 * a2y, q0 = w0 - c + w1 * a1c + w2 * a2c;
                 int y0 = Math.Max(0, (int)Math.Ceiling(Math.Min(py[0], Math.Min(py[1], py[2])) - 0.5f));
                 int y1 = Math.Min(H - 1, (int)Math.Floor(Math.Max(py[0], Math.Max(py[1], py[2])) - 0.5f));
                 for (int y = y0; y <= y1; y++)
@@ -77,12 +81,11 @@ namespace UnityEngine
                         else for (int x = x0; x <= x1; x++) { if (veri[satir + x] < tam) veri[satir + x] = tam; }
                         continue;
                     }
-                    for (int x = x0; x <= x1; x++)
+                    Vector3 p = q0 + qy * yc + qx * (x0 + 0.5f);
+                    float pxx = p.x, pyy = p.y, pzz = p.z;
+                    for (int x = x0; x <= x1; x++, pxx += qx.x, pyy += qx.y, pzz += qx.z)
                     {
-                        float xc = x + 0.5f;
-                        float l1 = ((xc - px[0]) * (py[2] - py[0]) - (px[2] - px[0]) * (yc - py[0])) / alan;
-                        float l2 = ((px[1] - px[0]) * (yc - py[0]) - (xc - px[0]) * (py[1] - py[0])) / alan;
-                        float u2 = (w0 + w1 * l1 + w2 * l2 - c).sqrMagnitude;
+                        float u2 = pxx * pxx + pyy * pyy + pzz * pzz;
                         if (u2 >= r2) continue;
                         float g = 1f;
                         if (u2 > ic2)
