@@ -5,6 +5,7 @@
 //   surukle <dx> <dy> <sn>   sol fare düğmesiyle sn saniyede dx, dy piksel sürükler
 //   bekle <sn>               oyun zamanı geçer
 //   tikla <yazı>             o yazılı GUI düğmesine tıklar
+//   ekran                    son karede ekranda yazanları (GUI) gösterir
 //   cik                      çıkar
 // -hizli ile kareler duvar saatini beklemez; Time.captureFramerate açıkken de beklemez.
 using System;
@@ -83,6 +84,7 @@ namespace Oynatici
                     case "surukle": komut = p; kalan = sure = F(p[3]); break;
                     case "bekle": komut = p; kalan = sure = F(p[1]); break;
                     case "tikla": GUI.Tikla(string.Join(" ", p.Skip(1))); break;
+                    case "ekran": Console.WriteLine("[ekran] " + string.Join(" | ", GUI.Yazilar)); break;
                     case "cik": Application.Quit(); break;
                     default: Console.Error.WriteLine("Bilinmeyen satır: " + satir); break;
                 }

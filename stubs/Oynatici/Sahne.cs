@@ -52,7 +52,23 @@ namespace Oynatici
 
         static Material Malzeme(string ad) => new Material(Shader.Find("Standard")) { name = ad };
 
-        /// <summary>Tepeden enAci dereceye inen küre kapağı; normaller dışa, uv birim karenin içinde.</summary>
+        /// <summary>
+        /// Kutupsal (yarıçap 0..1, açı) noktayı birim kareye eş merkezli eşler: tepe karenin ortası,
+        /// kenar karenin çevresi; kutupta sıkışma olmaz ve bütün teksel örtülür.
+        /// </summary>
+        static Vector2 Kare(float r, float f)
+        {
+            const float C = Mathf.PI / 4f;
+            if (f >= 7f * C) f -= 8f * C;
+            float a, b;
+            if (f < C) { a = r; b = f / C * r; }
+            else if (f < 3f * C) { b = r; a = -(f - 2f * C) / C * r; }
+            else if (f < 5f * C) { a = -r; b = -(f - 4f * C) / C * r; }
+            else { b = -r; a = (f - 6f * C) / C * r; }
+            return new Vector2((a + 1f) * 0.5f, (b + 1f) * 0.5f);
+        }
+
+        /// <summary>Tepeden enAci dereceye inen küre kapağı; normaller dışa, uv birim kareyi örter.</summary>
         static Mesh KureKapagi(float r, float enAci, int dilim, int halka)
         {
             var kose = new List<Vector3>();
@@ -67,9 +83,7 @@ namespace Oynatici
                     var y = new Vector3(Mathf.Sin(th) * Mathf.Sin(f), Mathf.Cos(th), Mathf.Sin(th) * Mathf.Cos(f));
                     kose.Add(y * r);
                     normal.Add(y);
-                    // Azimuthal uvs: the crown in the middle of the square, the rim on its inscribed circle.
-                    float u = 0.5f * i / halka;
-                    uv.Add(new Vector2(0.5f + u * Mathf.Sin(f), 0.5f + u * Mathf.Cos(f)));
+                    uv.Add(Kare(i / (float)halka, f));
                 }
             }
             var ucgen = new List<int>();

@@ -12,10 +12,10 @@ namespace Berber.Tests
     /// <summary>Oyunu başlatıcının sahnesinde, Oyun.Baslat'ın kurduğu gibi kurar ve kareleri sürer.</summary>
     static class Dunya
     {
-        public static Oyun Kur(bool menuyuKapat = true)
+        public static Oyun Kur(bool menuyuKapat = true, string ayar = null)
         {
             Motor.Sifirla();
-            KKAyar.Yukle(Path.Combine(Application.streamingAssetsPath, KKAyar.DOSYA));
+            KKAyar.Yukle(ayar ?? Path.Combine(Application.streamingAssetsPath, KKAyar.DOSYA));
             Oynatici.Sahne.Kur();
             Motor.Baslat(typeof(Oyun).Assembly);
             var oyun = Oyun.Ornek;
@@ -36,11 +36,32 @@ namespace Berber.Tests
             return kosul();
         }
 
-        public static KKOlay Hediye(string ad, int adet = 1) => new KKOlay
+        public static void Ver(string hediye, int adet = 1) => Arayuz.Ornek.TestOlay(new KKOlay
         {
-            Tur = "gift", HediyeAd = ad, Adet = adet, Jeton = 1, Kisi = new KKKisi { Id = "deneme", Ad = "deneme", Avatar = "" }
-        };
+            Tur = "gift", HediyeAd = hediye, Adet = adet, Jeton = 1, Kisi = new KKKisi { Id = "deneme", Ad = "deneme", Avatar = "" }
+        });
 
-        public static void Ver(string hediye, int adet = 1) => Arayuz.Ornek.TestOlay(Hediye(hediye, adet));
+        /// <summary>Kafanın tepesinden derinin oran kadarını keser.</summary>
+        public static void Kes(Oyun oyun, float oran) =>
+            oyun.Maske.Kes(Oynatici.Sahne.KAFA + Vector3.up * Oynatici.Sahne.YARICAP, oyun.Maske.Yaricap(oran), 0f, 0f);
+
+        /// <summary>Eylem sırasında konsola yazılanlar.</summary>
+        public static string Gunluk(Action eylem)
+        {
+            var eski = Console.Out;
+            var yazi = new StringWriter();
+            Console.SetOut(yazi);
+            try { eylem(); }
+            finally { Console.SetOut(eski); }
+            return yazi.ToString();
+        }
+
+        /// <summary>Geçici bir ayar dosyası yazar, yolunu döndürür.</summary>
+        public static string Ayar(string json)
+        {
+            string yol = Path.Combine(Path.GetTempPath(), "kk_ayar_" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(yol, json);
+            return yol;
+        }
     }
 }
