@@ -55,7 +55,7 @@ namespace Berber.Tests
         }
 
         [Fact]
-        public void Aktaricidan_gelen_hediye_ve_sohbet_oyuna_ulasir()
+        public async Task Aktaricidan_gelen_hediye_ve_sohbet_oyuna_ulasir()
         {
             var gecici = new TcpListener(IPAddress.Loopback, 0);
             gecici.Start();
@@ -68,14 +68,14 @@ namespace Berber.Tests
             try
             {
                 var oyun = Dunya.Kur(ayar: Dunya.Ayar($"{{\"adres\": \"ws://127.0.0.1:{kapi}/\", \"hediyeler\": {{\"Lion\": \"WinEkle\"}}}}"));
-                Assert.True(baglandi.Wait(5000));
-                var ws = baglandi.Result;
+                Assert.Same(baglandi, await Task.WhenAny(baglandi, Task.Delay(5000)));
+                var ws = await baglandi;
                 foreach (var m in new[]
                 {
                     "{\"event\":\"gift\",\"data\":{\"giftName\":\"Lion\",\"repeatCount\":2,\"diamondCount\":29999,\"uniqueId\":\"ali\",\"nickname\":\"Ali\",\"profilePictureUrl\":\"\"}}",
                     "{\"event\":\"chat\",\"data\":{\"comment\":\"merhaba\",\"uniqueId\":\"veli\",\"nickname\":\"Veli\",\"profilePictureUrl\":\"\"}}",
                 })
-                    ws.SendAsync(Encoding.UTF8.GetBytes(m), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+                    await ws.SendAsync(Encoding.UTF8.GetBytes(m), WebSocketMessageType.Text, true, CancellationToken.None);
                 bool geldi = false;
                 for (int i = 0; i < 300 && !geldi; i++)
                 {

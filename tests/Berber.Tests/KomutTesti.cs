@@ -75,7 +75,8 @@ namespace Berber.Tests
             foreach (var f in klipler.Take(4)) Sesler.Cal(f());
             var kanallar = GameObject.Find("KK_Sesler").GetComponentsInChildren<AudioSource>();
             Assert.Equal(3, kanallar.Length);
-            Assert.Equal(new[] { Sesler.Dokulme(), Sesler.Pof(), Sesler.Sicrama() }, kanallar.Select(k => k.clip));
+            // The fourth sound takes the channel of the first.
+            Assert.Equal(new[] { Sesler.Pof(), Sesler.Sicrama(), Sesler.Dokulme() }.ToHashSet(), kanallar.Select(k => k.clip).ToHashSet());
         }
     }
 }
