@@ -24,7 +24,6 @@ namespace UnityEngine
     {
         internal readonly Dictionary<string, object> Degerler = new Dictionary<string, object>();
         public void SetVector(string ad, Vector4 v) => Degerler[ad] = v;
-        public void SetFloat(string ad, float v) => Degerler[ad] = v;
     }
 
     public class Material : Object
@@ -37,8 +36,6 @@ namespace UnityEngine
         public void SetVector(string ad, Vector4 v) => Degerler[ad] = v;
         public void SetMatrix(string ad, Matrix4x4 v) => Degerler[ad] = v;
         public void SetTexture(string ad, Texture v) => Degerler[ad] = v;
-        public float GetFloat(string ad) => Degerler.TryGetValue(ad, out var v) ? (float)v : 0f;
-        public Texture GetTexture(string ad) => Degerler.TryGetValue(ad, out var v) ? v as Texture : null;
     }
 
     public class Texture : Object
@@ -185,7 +182,6 @@ namespace UnityEngine.Rendering
         internal readonly int Kare;
         internal AsyncGPUReadbackRequest(byte[] v, int kare) { veri = v; Kare = kare; }
         public bool hasError => veri == null;
-        public bool done => true;
         public Unity.Collections.NativeArray<T> GetData<T>(int katman = 0) where T : struct =>
             (Unity.Collections.NativeArray<T>)(object)new Unity.Collections.NativeArray<byte>(veri);
     }

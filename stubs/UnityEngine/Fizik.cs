@@ -10,7 +10,7 @@ namespace UnityEngine
 
     public struct Bounds
     {
-        public Vector3 center, size;
+        public Vector3 center;
     }
 
     public class Mesh : Object
@@ -36,7 +36,7 @@ namespace UnityEngine
                     a = new Vector3(Math.Min(a.x, k.x), Math.Min(a.y, k.y), Math.Min(a.z, k.z));
                     b = new Vector3(Math.Max(b.x, k.x), Math.Max(b.y, k.y), Math.Max(b.z, k.z));
                 }
-                return new Bounds { center = (a + b) * 0.5f, size = b - a };
+                return new Bounds { center = (a + b) * 0.5f };
             }
         }
     }
@@ -48,7 +48,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled { get; set; } = true;
         public Material sharedMaterial { get; set; }
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
     }
@@ -101,7 +100,7 @@ namespace UnityEngine
                 vurdu = true;
                 h = new RaycastHit
                 {
-                    point = o + d * t, normal = n.normalized, distance = t, collider = this, triangleIndex = i / 3,
+                    point = o + d * t, normal = n.normalized, collider = this,
                     textureCoord = uv.Length > 0 ? uv[u3[i]] * (1f - bu - bv) + uv[u3[i + 1]] * bu + uv[u3[i + 2]] * bv : Vector2.zero
                 };
             }
@@ -113,10 +112,8 @@ namespace UnityEngine
     {
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
-        public float distance { get; set; }
         public Vector2 textureCoord { get; set; }
         public Collider collider { get; set; }
-        public int triangleIndex { get; set; }
     }
 
     public static class Physics

@@ -27,7 +27,6 @@ namespace UnityEngine
         public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 1e-10f;
         public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
         public static implicit operator Vector4(Vector2 v) => new Vector4(v.x, v.y, 0, 0);
-        public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
         public override bool Equals(object o) => o is Vector2 v && v.x == x && v.y == y;
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
         public override string ToString() => $"({x:F2}, {y:F2})";
@@ -101,7 +100,6 @@ namespace UnityEngine
     {
         public float x, y, z, w;
         public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-        public static Vector4 operator *(Vector4 a, float k) => new Vector4(a.x * k, a.y * k, a.z * k, a.w * k);
     }
 
     public struct Quaternion
@@ -154,7 +152,6 @@ namespace UnityEngine
             Vector3 y = Vector3.Cross(z, x);
             return Matristen(x, y, z);
         }
-        public static Quaternion LookRotation(Vector3 ileri) => LookRotation(ileri, Vector3.up);
 
         /// <summary>Sütunları x, y, z olan dönme matrisinin dörtlüğü.</summary>
         static Quaternion Matristen(Vector3 x, Vector3 y, Vector3 z)
@@ -226,7 +223,6 @@ namespace UnityEngine
         readonly float[] m;
         Matrix4x4(float[] m) { this.m = m; }
         float[] D => m ?? new float[16];
-        public float this[int r, int c] => D[r * 4 + c];
         public static Matrix4x4 identity => new Matrix4x4(new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
 
         public static Matrix4x4 TRS(Vector3 p, Quaternion q, Vector3 s)
@@ -288,11 +284,6 @@ namespace UnityEngine
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color white => new Color(1, 1, 1, 1);
         public static Color black => new Color(0, 0, 0, 1);
-        public static Color Lerp(Color x, Color y, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
-        }
     }
 
     public struct Rect
@@ -337,7 +328,6 @@ namespace UnityEngine
         /// <summary>Halves round to the even number, as Unity does.</summary>
         public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
-        public static int FloorToInt(float f) => (int)Math.Floor(f);
         public static float Repeat(float t, float boy) => Clamp(t - (float)Math.Floor(t / boy) * boy, 0f, boy);
         public static float DeltaAngle(float a, float b)
         {
@@ -369,7 +359,6 @@ namespace UnityEngine
         internal static System.Random Kaynak = new System.Random();
         public static float value => (float)Kaynak.NextDouble();
         public static float Range(float a, float b) => a + (b - a) * value;
-        public static int Range(int a, int b) => b <= a ? a : Kaynak.Next(a, b);
         public static Vector3 onUnitSphere
         {
             get

@@ -41,7 +41,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T asil) where T : Object
         {
             if (asil is GameObject go) return go.Kopya(null) as T;
-            if (asil is Component c) return c.gameObject.Kopya(null).GetComponent(c.GetType()) as T;
             throw new NotSupportedException("Instantiate: " + asil.GetType().Name);
         }
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sira) where T : Object =>
@@ -178,7 +177,6 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator e) => Motor.EsyordamBaslat(this, e);
         public void StopCoroutine(Coroutine c) { if (c != null) c.bitti = true; }
-        public void StopAllCoroutines() => Motor.EsyordamDurdur(this);
     }
 
     public class YieldInstruction { }
@@ -262,13 +260,12 @@ namespace UnityEngine
         }
         public Vector3 lossyScale => ebeveyn == null ? ls : Vector3.Scale(ebeveyn.lossyScale, ls);
         public Matrix4x4 localToWorldMatrix => ebeveyn == null ? Matrix4x4.TRS(lp, lr, ls) : ebeveyn.localToWorldMatrix * Matrix4x4.TRS(lp, lr, ls);
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
         public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
-        public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
+        public Vector3 InverseTransformPoint(Vector3 p) => localToWorldMatrix.inverse.MultiplyPoint3x4(p);
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public void Rotate(Vector3 aci, Space uzay = Space.Self)
@@ -283,8 +280,6 @@ namespace UnityEngine
             rotation = q * rotation;
         }
 
-        public int childCount => cocuklar.Count;
-        public Transform GetChild(int i) => cocuklar[i];
         /// <summary>Ada (ya da "a/b" yoluna) göre alt nesne; etkisizler de sayılır.</summary>
         public Transform Find(string ad)
         {

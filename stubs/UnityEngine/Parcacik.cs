@@ -91,7 +91,6 @@ namespace UnityEngine
         public EmissionModule emission { get; } = new EmissionModule();
         public ShapeModule shape { get; } = new ShapeModule();
         public ColorOverLifetimeModule colorOverLifetime { get; } = new ColorOverLifetimeModule();
-        public bool isPlaying { get; private set; } = true;
         /// <summary>Emit ile salınan parçacıkların toplamı.</summary>
         public int Salinan { get; private set; }
 
@@ -99,8 +98,8 @@ namespace UnityEngine
         {
             if (!GetComponent<ParticleSystemRenderer>()) gameObject.AddComponent<ParticleSystemRenderer>();
         }
-        public void Play() => isPlaying = true;
-        public void Stop(bool altlar, ParticleSystemStopBehavior d) => isPlaying = false;
+        public void Play() { }
+        public void Stop(bool altlar, ParticleSystemStopBehavior d) { }
         public void Emit(EmitParams p, int adet) => Salinan += adet;
     }
 }
