@@ -190,38 +190,28 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour sahip;
-        internal readonly Stack<IEnumerator> yigin = new Stack<IEnumerator>();
+        readonly IEnumerator adimlar;
         internal bool bitti, kareSonu;
         internal int kare;
         internal double uyan = double.MinValue;
         internal AsyncOperation islem;
-        internal Coroutine bekle;
-        internal Coroutine(MonoBehaviour m, IEnumerator e) { sahip = m; yigin.Push(e); }
+        internal Coroutine(MonoBehaviour m, IEnumerator e) { sahip = m; adimlar = e; }
 
         /// <summary>Bir sonraki yield'e kadar yürütür.</summary>
         internal void Ilerle()
         {
-            kareSonu = false; islem = null; bekle = null;
-            while (!bitti && yigin.Count > 0)
+            kareSonu = false; islem = null;
+            try { bitti = !adimlar.MoveNext(); }
+            catch (Exception x) { Debug.LogException(x); bitti = true; }
+            if (bitti) return;
+            switch (adimlar.Current)
             {
-                var e = yigin.Peek();
-                bool devam;
-                try { devam = e.MoveNext(); }
-                catch (Exception x) { Debug.LogException(x); bitti = true; return; }
-                if (!devam) { yigin.Pop(); continue; }
-                switch (e.Current)
-                {
-                    case WaitForSeconds w: uyan = Motor.Zaman + w.sure; return;
-                    case WaitForEndOfFrame _: kareSonu = true; return;
-                    case AsyncOperation a: islem = a; return;
-                    case Coroutine c: bekle = c; return;
-                    case IEnumerator ic: yigin.Push(ic); continue;
-                    default: uyan = double.MinValue; return;
-                }
+                case WaitForSeconds w: uyan = Motor.Zaman + w.sure; break;
+                case WaitForEndOfFrame _: kareSonu = true; break;
+                case AsyncOperation a: islem = a; break;
             }
-            bitti = true;
         }
-        internal bool Hazir => !kareSonu && Motor.Zaman >= uyan && (islem == null || islem.isDone) && (bekle == null || bekle.bitti);
+        internal bool Hazir => !kareSonu && Motor.Zaman >= uyan && (islem == null || islem.isDone);
     }
 
     public class Transform : Component, IEnumerable

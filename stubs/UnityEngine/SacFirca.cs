@@ -36,6 +36,7 @@ namespace UnityEngine
             byte[] veri = rt.Veri;
             int[] u3 = ag.Ucgenler;
             Vector2[] uv = ag.uv;
+            var k = new int[3];
             var px = new float[3];
             var py = new float[3];
             for (int t = 0; t < u3.Length / 3; t++)
@@ -44,11 +45,10 @@ namespace UnityEngine
                 Vector3 a = kutuAlt[t], b = kutuUst[t];
                 float dx = Math.Max(0, Math.Max(a.x - c.x, c.x - b.x)), dy = Math.Max(0, Math.Max(a.y - c.y, c.y - b.y)), dz = Math.Max(0, Math.Max(a.z - c.z, c.z - b.z));
                 if (dx * dx + dy * dy + dz * dz >= r2) continue;
-                int i0 = u3[t * 3], i1 = u3[t * 3 + 1], i2 = u3[t * 3 + 2];
+                int i0 = k[0] = u3[t * 3], i1 = k[1] = u3[t * 3 + 1], i2 = k[2] = u3[t * 3 + 2];
                 Vector3 w0 = dunya[i0], w1 = dunya[i1] - w0, w2 = dunya[i2] - w0;
                 // The brush area is a ball, so three corners inside its full part mean the whole triangle is.
                 bool sabit = (w0 - c).sqrMagnitude <= ic2 && (dunya[i1] - c).sqrMagnitude <= ic2 && (dunya[i2] - c).sqrMagnitude <= ic2;
-                int[] k = { i0, i1, i2 };
                 for (int j = 0; j < 3; j++)
                 {
                     px[j] = (uv[k[j]].x + kaydir.x) * W;
