@@ -136,6 +136,7 @@ namespace Berber
             AsyncGPUReadback.WaitAllRequests();
             if (Doku) { Doku.Release(); Destroy(Doku); Doku = null; }
             cb?.Release(); cb = null;
+            if (firca) { Destroy(firca); firca = null; }
             if (Ornek == this) Ornek = null;
         }
 
