@@ -209,7 +209,7 @@ namespace Berber
             // gifts cannot overflow int. For example, jeton 100, adet 3 and guc 1 give 1,500,000.
             // Jeton 29999 with adet 999 would be about 1.5e11 and is cut to the cap. Jeton below 1
             // counts as 1.
-            int tel = (int)System.Math.Min(10000000L,
+            int tel = (int)System.Math.Min(Oyun.EN_COK_TEL,
                 (long)((double)Mathf.Max(1, jeton) * adet * JETON_BASI_TEL * guc));   // tel, jeton cinsinden
             // This is the part of the cut that the head cannot cover. It is zero whenever the head
             // holds at least tel. Each effect passes it to Gotur once.
@@ -360,7 +360,7 @@ namespace Berber
                 if (Physics.Raycast(
                         m.Temas + (m.Temas - maske.KafaMerkez).normalized * 0.2f,
                         (maske.KafaMerkez - m.Temas).normalized, out RaycastHit u, 0.4f,
-                        1 << 6))
+                        1 << Makine.KAFA_KATMANI))
                 {
                     p = u.point;
                     n = u.normal;
@@ -430,7 +430,7 @@ namespace Berber
                 oyun.SacGeldi(tel);
                 // tel is scaled down by 100,000 before the radius lookup. For example, 10,000 tel
                 // gives 0.1.
-                maske.Uzat(hp, maske.Yaricap(tel / 100000f), 1f, 0.45f);
+                maske.Uzat(hp, maske.Yaricap(tel / (float)Oyun.TOPLAM_TEL), 1f, 0.45f);
                 Sesler.Cal(Sesler.Pof(), 0.75f, 1f);
                 Sac(puf, hp, hn * 0.4f, 0.35f, 40);
                 Yaz(hp, ad, avatar, tel);
@@ -493,7 +493,7 @@ namespace Berber
             Sesler.Cal(Sesler.Likirti(), 0.8f, 1f);                    // devirirken likirti
 
             // 2) tonik akarken saç büyür
-            float rMax = maske.Yaricap(tel / 100000f);
+            float rMax = maske.Yaricap(tel / (float)Oyun.TOPLAM_TEL);
             const float sure = 1.6f;
             // The hair is counted once here, up front. The growth steps below stop if polish turns
             // on midway.
@@ -557,7 +557,7 @@ namespace Berber
                 Sesler.Cal(Sesler.Cinlama(), 0.5f, 1.4f);
             }
             oyun.Sifirla();
-            Yaz(maske.KafaMerkez + Vector3.up * 0.12f, ad, avatar, 100000 - oyun.KafadakiTel);
+            Yaz(maske.KafaMerkez + Vector3.up * 0.12f, ad, avatar, Oyun.TOPLAM_TEL - oyun.KafadakiTel);
             oyun.MusteriOlay("sifirla");
             yield break;
         }
@@ -589,7 +589,7 @@ namespace Berber
             }
 
             // Üç su jeti: her biri saçtan bir parça keser
-            float r = maske.Yaricap(tel / 100000f);
+            float r = maske.Yaricap(tel / (float)Oyun.TOPLAM_TEL);
             for (int i = 0; i < 3; i++)
             {
                 Sesler.Cal(Sesler.Fis(), 0.55f, 1.25f);
@@ -654,7 +654,7 @@ namespace Berber
                                            * Quaternion.Euler(0f, Random.Range(0f, 360f), 0f);
                 kirik.transform.localScale = Vector3.one * 0.75f;
             }
-            float r = maske.Yaricap(tel / 100000f);
+            float r = maske.Yaricap(tel / (float)Oyun.TOPLAM_TEL);
             maske.Kes(hp, r * 0.6f, 0f, 0.5f);
             Sac(puf, hp, hn * 0.3f, 0.3f, 50);
             Yaz(hp, ad, avatar, -tel);
@@ -720,7 +720,7 @@ namespace Berber
             Transform yt = yigin.transform;
             yt.SetPositionAndRotation(hp, Quaternion.FromToRotation(Vector3.up, hn));
             yt.localScale = Vector3.zero;
-            float r = maske.Yaricap(tel / 100000f);
+            float r = maske.Yaricap(tel / (float)Oyun.TOPLAM_TEL);
             // The pile is scaled to the cut radius. For example, r 0.044 gives scale 1 and r 0.088
             // gives scale 2.
             float olcek = r / 0.044f;
@@ -795,7 +795,7 @@ namespace Berber
                 Vector3 P, n;
                 // The ray starts 0.4 out and is 0.4 long, so it reaches the head centre. It hits
                 // only layer 6.
-                if (Physics.Raycast(kafa + gelis * 0.4f, -gelis, out RaycastHit vur, 0.4f, 1 << 6))
+                if (Physics.Raycast(kafa + gelis * 0.4f, -gelis, out RaycastHit vur, 0.4f, 1 << Makine.KAFA_KATMANI))
                 {
                     P = vur.point; n = vur.normal;
                 }
@@ -846,7 +846,7 @@ namespace Berber
 
                 Sesler.Cal(Sesler.Tokat(), 1f, Random.Range(0.95f, 1.08f));
                 Sac(puf, P, n * 0.5f + Vector3.up * 0.25f, 0.35f, 90, 0.9f);
-                float r = maske.Yaricap(tel / 100000f);
+                float r = maske.Yaricap(tel / (float)Oyun.TOPLAM_TEL);
                 Vector3 her = Vector3.Cross(n, Vector3.up).normalized;
                 // Three cuts lie along the horizontal tangent at -r/2, 0 and +r/2, each raised by
                 // r/4.
@@ -951,7 +951,7 @@ namespace Berber
             Sesler.Cal(Sesler.Dokulme(), 0.9f, 1f);
 
             // Dökülürken kesilen alan büyür
-            float rMax = maske.Yaricap(tel / 100000f);
+            float rMax = maske.Yaricap(tel / (float)Oyun.TOPLAM_TEL);
             t = 0f;
             float sayac = 0f;
             while (t < 1f)

@@ -385,7 +385,7 @@ namespace Berber
                 : Vector3.MoveTowards(Temas, yrdHedef, Time.deltaTime * 0.12f);
             Vector3 yon = hedef - KafaMerkezi();
             Vector3 y2 = yon.normalized;
-            if (!Physics.Raycast(hedef + y2 * 0.3f, -y2, out h, 0.6f, 1 << 6)) return false;
+            if (!Physics.Raycast(hedef + y2 * 0.3f, -y2, out h, 0.6f, 1 << KAFA_KATMANI)) return false;
             Temas = h.point;
             return true;
         }

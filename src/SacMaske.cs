@@ -265,7 +265,7 @@ namespace Berber
             // indexes as OKU × OKU bytes.
             if (okunuyor || kapaniyor || !Doku) return;
             okunuyor = true;
-            AsyncGPUReadback.Request(Doku, 3, TextureFormat.R8, Okundu);
+            AsyncGPUReadback.Request(Doku, OKU_MIP, TextureFormat.R8, Okundu);
         }
 
         // İlk okumada UV yönü kalibre edilir; sonra görünen noktaların çizgi ağırlıklı
