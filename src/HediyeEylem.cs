@@ -703,8 +703,7 @@ namespace Berber
             Vector3 yer = hp + hn * 0.07f + kam.transform.right * (0.08f * yan) + Vector3.up * 0.04f;
             tr.rotation = Quaternion.LookRotation(
                 Vector3.ProjectOnPlane(-(hp - yer), Vector3.up).normalized
-                + Vector3.up * 0.01f, Vector3.up)
-                * Quaternion.Euler(0f, 0f, 0f);
+                + Vector3.up * 0.01f, Vector3.up);
             tr.position = yer;
             tr.localScale = Vector3.zero;
             Arayuz.Etiket et = Arayuz.Ornek
@@ -918,7 +917,7 @@ namespace Berber
             GameObject go = Kalip("Kova", true, 0.32f);
             if (!go) yield break;
             if (!Nokta(true, out Vector3 hp, out Vector3 a,
-                new Vector3?(maske.KafaMerkez + Vector3.up * 0.1f + KameraYonu * 0.04f)))
+                maske.KafaMerkez + Vector3.up * 0.1f + KameraYonu * 0.04f))
             { Object.Destroy(go); yield break; }
             Transform tr = go.transform;
             // The bucket waits above the head, 0.15 toward camera-left. It slides in from 0.35 to

@@ -82,7 +82,7 @@ namespace Berber
                     i++;
                     char e = s[i];
                     if (e == 'u') { b.Append((char)int.Parse(s.Substring(i + 1, 4), NumberStyles.HexNumber)); i += 5; }
-                    else { b.Append((char)(e == 'n' ? '\n' : e == 't' ? '\t' : e == 'r' ? '\r' : e == 'f' ? '\f' : e == 'b' ? '\b' : e)); i++; }
+                    else { b.Append(e == 'n' ? '\n' : e == 't' ? '\t' : e == 'r' ? '\r' : e == 'f' ? '\f' : e == 'b' ? '\b' : e); i++; }
                 }
                 else { b.Append(s[i]); i++; }
             }

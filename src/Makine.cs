@@ -240,8 +240,7 @@ namespace Berber
             // Hedef yoksa cihaz bekleme yerine döner.
             if (v)
             {
-                Vector3 nv = h.normal;
-                Yerlestir(h.point, nv, out hedefP, out hedefR);
+                Yerlestir(h.point, h.normal, out hedefP, out hedefR);
             }
             else { hedefP = bekleP; hedefR = bekleR; }
 
@@ -318,10 +317,9 @@ namespace Berber
             Vector3 burun = (d * Mathf.Cos(TILT) - n * Mathf.Sin(TILT)).normalized;
             Vector3 ileri = (n - burun * Vector3.Dot(n, burun)).normalized;
             yon = Quaternion.LookRotation(-ileri, burun);
-            Vector3 uc = UC * O;
             // Moves the body so the tip lands 0.016*O off the surface. This is exact only once
             // localScale has eased to O.
-            konum = p + n * (0.016f * O) - yon * uc;
+            konum = p + n * (0.016f * O) - yon * (UC * O);
         }
 
         private bool KafadanCikar()
@@ -383,8 +381,7 @@ namespace Berber
             }
             Vector3 hedef = Temas == Vector3.zero ? yrdHedef
                 : Vector3.MoveTowards(Temas, yrdHedef, Time.deltaTime * 0.12f);
-            Vector3 yon = hedef - KafaMerkezi();
-            Vector3 y2 = yon.normalized;
+            Vector3 y2 = (hedef - KafaMerkezi()).normalized;
             if (!Physics.Raycast(hedef + y2 * 0.3f, -y2, out h, 0.6f, 1 << KAFA_KATMANI)) return false;
             Temas = h.point;
             return true;

@@ -87,8 +87,7 @@ namespace Berber
             }
             if (bul < 0) return false;
             p = deriT.TransformPoint(noktalar[bul].p);
-            var normal = deriT.TransformDirection(noktalar[bul].n);
-            n = normal.normalized;
+            n = deriT.TransformDirection(noktalar[bul].n).normalized;
             return true;
         }
 
@@ -243,7 +242,7 @@ namespace Berber
                 // Offsets are 1.5 × 1/512 in UV. The zero offset is drawn last with its own block,
                 // so the exact brush lands on top of the shifted copies.
                 if (k == Vector2.zero) continue;
-                mpb.SetVector("_Kaydir", (Vector4)(k * piksel * 1.5f));
+                mpb.SetVector("_Kaydir", k * piksel * 1.5f);
                 cb.DrawMesh(deri, Matrix4x4.identity, firca, 0, gecis, mpb);
             }
             var sifir = new MaterialPropertyBlock();
