@@ -63,9 +63,9 @@ namespace Berber
                 .Replace(" ", "").Replace("_", "").Replace("-", "");
             return JETON.TryGetValue(ad, out int k) ? k : Mathf.Max(1, gelen);
         }
-        const float MAKINE_SURE = 20f;   // her gib +20 sn
-        const float CILA_SURE = 15f;     // her gib +15 sn
-        const float YARDIMCI_SURE = 20f; // her gib +20 sn
+        const float MAKINE_SURE = 20f;   // her hediye +20 sn
+        const float CILA_SURE = 15f;     // her hediye +15 sn
+        const float YARDIMCI_SURE = 20f; // her hediye +20 sn
         const int EN_COK_UCAN = 6;       // aynı anda uçan en çok nesne
 
         /// <summary>Makine/Cila/Yardımcı süresini katlayan çarpan.</summary>
@@ -846,11 +846,11 @@ namespace Berber
                 Sesler.Cal(Sesler.Tokat(), 1f, Random.Range(0.95f, 1.08f));
                 Sac(puf, P, n * 0.5f + Vector3.up * 0.25f, 0.35f, 90, 0.9f);
                 float r = maske.Yaricap(tel / (float)Oyun.TOPLAM_TEL);
-                Vector3 her = Vector3.Cross(n, Vector3.up).normalized;
+                Vector3 yatay = Vector3.Cross(n, Vector3.up).normalized;
                 // Three cuts lie along the horizontal tangent at -r/2, 0 and +r/2, each raised by
                 // r/4.
                 foreach (float u in new[] { 0f, -0.5f, 0.5f })
-                    maske.Kes(P + her * (r * u) + Vector3.up * (r * 0.25f), r * 0.8f, 0f, 0.4f);
+                    maske.Kes(P + yatay * (r * u) + Vector3.up * (r * 0.25f), r * 0.8f, 0f, 0.4f);
 
                 Yaz(P, ad, avatar, -tel);
                 Gotur(fazla);
@@ -916,7 +916,7 @@ namespace Berber
         {
             GameObject go = Kalip("Kova", true, 0.32f);
             if (!go) yield break;
-            if (!Nokta(true, out Vector3 hp, out Vector3 a,
+            if (!Nokta(true, out Vector3 hp, out Vector3 hn,
                 maske.KafaMerkez + Vector3.up * 0.1f + KameraYonu * 0.04f))
             { Object.Destroy(go); yield break; }
             Transform tr = go.transform;

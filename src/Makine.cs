@@ -340,8 +340,8 @@ namespace Berber
                 {
                     // The surface distance along the probe's direction plus 0.004 clearance. A
                     // probe closer to the centre than that is inside by the difference.
-                    float kader = Vector3.Distance(kaf, q.point) + 0.004f;
-                    float it = dist < kader ? kader - dist : 0f;
+                    float sinir = Vector3.Distance(kaf, q.point) + 0.004f;
+                    float it = dist < sinir ? sinir - dist : 0f;
                     if (it > maxIt) { maxIt = it; sik = fark; }
                 }
             }

@@ -212,17 +212,17 @@ namespace Berber
             gorunurYonler.Sort();
             // alt sınır: çizgili noktaların en alttaki %0.25'i
             AltSinir = gorunurYonler.Count > 0 ? gorunurYonler[Mathf.Min(gorunurYonler.Count - 1, gorunurYonler.Count / 400)] : -0.3f;
-            int saclisayi = 0;
+            int gorunurSayi = 0;
             for (int i = 0; i < noktalar.Count; i++)
             {
                 var nk = noktalar[i];
                 // Points slightly (0.02) below the limit still count. The rest are left out of
                 // picking and measuring.
                 nk.gorunur = (deriT.TransformPoint(nk.p) - KafaMerkez).normalized.y >= AltSinir - 0.02f;
-                if (nk.gorunur) saclisayi++;
+                if (nk.gorunur) gorunurSayi++;
                 noktalar[i] = nk;
             }
-            Debug.Log($"KK saç maskesi: {saclisayi}/{noktalar.Count} nokta sayılıyor · saç alt sınırı y {AltSinir:0.00} · dağılım {String.Join(",", histogram)}");
+            Debug.Log($"KK saç maskesi: {gorunurSayi}/{noktalar.Count} nokta sayılıyor · saç alt sınırı y {AltSinir:0.00} · dağılım {String.Join(",", histogram)}");
         }
 
         // Fırçayı dokuya çiz: önce komşu piksellere kaydırılmış kopyalar, en son kaydırmasız asıl çizim
@@ -323,7 +323,7 @@ namespace Berber
         void KalibreBitir()
         {
             float duzAlan = 0f, tersAlan = 0f;
-            int n2 = 0;
+            int say = 0;
             Vector3 merkez = olcuNoktasi.p;
             // Compares points within 0.015 mesh units of the measuring point; 2.25e-4 is that
             // radius squared.
@@ -331,9 +331,9 @@ namespace Berber
             {
                 duzAlan += Oku(nk.uv);
                 tersAlan += Oku(new Vector2(nk.uv.x, 1 - nk.uv.y));
-                n2++;
+                say++;
             }
-            if (n2 > 0) { duzAlan /= n2; tersAlan /= n2; }
+            if (say > 0) { duzAlan /= say; tersAlan /= say; }
             // The cut reads as less hair. If it shows in the mirrored rows, the V direction is
             // flipped for every later draw.
             if (tersAlan < duzAlan) cevir = -cevir;
